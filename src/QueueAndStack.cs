@@ -87,9 +87,10 @@ namespace Solrovia.Utilities
                 else if (startAndEndAreEqual())
                 {
                     // When full, the new start slot is the last item's slot: size 3 holding a,b,c
-                    // at start 0 becomes x,a,b with start and end both 2.
+                    // at start 0 becomes x,a,b with start and end both 2; a start of 0 leaves end
+                    // at size, since the enumerator never meets an end of 0.
                     rollbackStartIndex();
-                    endIndex = startIndex;
+                    endIndex = startIndex == 0 ? size : startIndex;
                 }
                 else
                 {
