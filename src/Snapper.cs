@@ -79,15 +79,6 @@ namespace Solrovia.Utilities
             if (!isEnabled())
                 return;
 
-            if (!snapDirectoryChecked)
-            {
-                if (!Directory.Exists(SNAP_DIR))
-                {
-                    Directory.CreateDirectory(SNAP_DIR);
-                    snapDirectoryChecked = true;
-                }
-            }
-
             // parms go through string.Format, so literal braces in format must be doubled.
             string msg = string.Format(format, parms);
 
@@ -123,6 +114,9 @@ namespace Solrovia.Utilities
                                 appFolder = Path.GetPathRoot(appPath);
                             m_snapFile = Path.Combine(appFolder, m_snapFile);
                         }
+                        // The folder is created where the file goes: SNAP_DIR is rooted on Windows
+                        // and lies under the entry assembly's folder elsewhere.
+                        Directory.CreateDirectory(Path.GetDirectoryName(m_snapFile));
                         
                         fileMode = FileMode.Create;
                     }
@@ -186,7 +180,6 @@ namespace Solrovia.Utilities
         }
         
         private const string SNAP_DIR = @"c:\tmp";
-        private static bool snapDirectoryChecked = false;
 
         /// <summary>
         /// The stack is thread-static, so dispose the result on the same thread.
