@@ -163,7 +163,7 @@ namespace Solrovia.Utilities
         private static string convert(ByteConverter converter, byte[] bytes, int offset = 0, int len = -1)
         {
             if ((offset < 0) || (len != -1 && offset + len > bytes.Length))
-                throw new ArgumentException();
+                throw new HexBinFormatterException("offset and len must lie within the array");
             if ((len == 0) || (bytes == null))
                 return String.Empty;
 
