@@ -70,7 +70,7 @@ var table = new DataTable();
 table.Columns.Add("name"); table.Columns.Add("size", typeof(int));
 table.Rows.Add("a", 1); table.Rows.Add("b", 2);
 Console.WriteLine($"12. AggregateHashCodeFor(null) = {Utilities.AggregateHashCodeFor((object)null)}, IsUnitTestRunning = {Utilities.IsUnitTestRunning()}, SubArray = {bytes.SubArray(1).ToHexString()}, GetCurrentMethod = {Utilities.GetCurrentMethod()}");
-Console.WriteLine($"    StackToString = {Utilities.StackToString()}, EnumHasValue(Info) = {Utilities.EnumHasValue(Snapper.LoggingLevel.Info)}, ContainsArgument = {args.Append("-V").ToArray().ContainsArgument("-v")}");
+Console.WriteLine($"    StackToString = {Utilities.StackToString()}, EnumHasValue(Info) = {Utilities.EnumHasValue(Snapper.LoggingLevel.Info)}, ContainsArgument(-v) = {new[] { "-V" }.ContainsArgument("-v")}");
 Console.WriteLine($"    TablesContentEquals(copy) = {Utilities.TablesContentEquals(table, table.Copy())}, TableToString = {Utilities.TableToString(table)}, InnermostExceptionMessage = {new Exception("outer", new Exception("inner")).InnermostExceptionMessage()}");
 
 Directory.Delete(folder, true);

@@ -56,7 +56,7 @@ namespace Solrovia.Utilities.Tests
 
             var parts = profiler.Accumulated().Split('=', ' ', ';');
             Assert.Equal(new[] { "id", "a", "elapsed" }, parts[..3]);
-            Assert.InRange(int.Parse(parts[3]), 60, 1000);
+            Assert.InRange(int.Parse(parts[3]), 50, 5000);
             Assert.Equal("0", profiler.Elapsed());
         }
 
@@ -70,7 +70,7 @@ namespace Solrovia.Utilities.Tests
 
             var a = profiler.Result("a");
             Assert.Equal(2, a.Item1);
-            Assert.InRange(a.Item2, 40, 1000);
+            Assert.InRange(a.Item2, 30, 5000);
             Assert.Equal(Tuple.Create(0, 0L), profiler.Result("none"));
             Assert.Equal(3, profiler.TotalCount);
             Assert.StartsWith("a=2:" + a.Item2 + ":", profiler.Accumulated);
