@@ -45,9 +45,10 @@ namespace Solrovia.Utilities.Tests
             using (var zip = ZipFile.OpenRead(zipPath))
             {
                 Assert.Equal(new[] { "big.bin", "empty.txt" }, zip.Entries.Select(e => e.FullName));
+                using (var entry = zip.GetEntry("big.bin").Open())
                 using (var copy = new MemoryStream())
                 {
-                    zip.GetEntry("big.bin").Open().CopyTo(copy);
+                    entry.CopyTo(copy);
                     Assert.Equal(File.ReadAllBytes(files[0]), copy.ToArray());
                 }
                 Assert.Equal(0, zip.GetEntry("empty.txt").Length);

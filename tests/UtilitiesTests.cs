@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Runtime.CompilerServices;
 using Solrovia.Utilities;
@@ -29,7 +30,7 @@ namespace Solrovia.Utilities.Tests
         {
             Assert.Equal(379, Utilities.AggregateHashCodeFor((object)null));
             Assert.Equal(0, Utilities.AggregateHashCodeFor(null, null));
-            Assert.Equal(Utilities.AggregateHashCodeFor(1, "x"), Utilities.AggregateHashCodeFor(new object[] { "x", 1 }));
+            Assert.Equal(Utilities.AggregateHashCodeFor(1, "x"), Utilities.AggregateHashCodeFor(new List<object> { "x", 1 }));
             Assert.Equal(0, Utilities.AggregateHashCodeFor(new object[0]));
         }
 
