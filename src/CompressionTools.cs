@@ -40,9 +40,9 @@ namespace Solrovia.Utilities
                         // different folders become two entries with the same name.
                         var entry = archive.CreateEntry(Path.GetFileName(file));
 
-                        // The loop copies exactly this length: a 40 KiB file goes in reads of 16,
-                        // 16 and 8 KiB, and an empty file writes nothing and leaves on the first
-                        // pass.
+                        // The loop copies up to this length: a 40 KiB file goes in reads of 16,
+                        // 16 and 8 KiB, an empty file writes nothing and leaves on the first pass,
+                        // and a file that yields fewer bytes stops at its end.
                         long bytesLeftToCopy = new FileInfo(file).Length;
 
                         using (FileStream fileToBeZippedStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -54,11 +54,11 @@ namespace Solrovia.Utilities
                             while (true)
                             {
                                 int readSize = (int)Math.Min(bytesLeftToCopy, READ_CHUNK_LENGTH);
-                                fileToBeZippedStream.Read(buffer, 0, readSize);
+                                readSize = fileToBeZippedStream.Read(buffer, 0, readSize);
                                 bytesLeftToCopy -= readSize;
                                 writer.Write(buffer, 0, readSize);
 
-                                if (bytesLeftToCopy == 0)
+                                if (bytesLeftToCopy == 0 || readSize == 0)
                                     break;
                             }
                         }

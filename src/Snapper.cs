@@ -6,6 +6,7 @@
  * output on or off, and disposing its result pops it.
  */
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -33,10 +34,11 @@ namespace Solrovia.Utilities
 
         private static readonly object m_snapLock = new object();
         /// <summary>
-        /// Loggers are keyed by the SynchronizationContext that was current when SetLogger ran.
+        /// Loggers are keyed by the SynchronizationContext that was current when SetLogger ran;
+        /// Snap reads them without the lock.
         /// </summary>
         private static readonly IDictionary<SynchronizationContext, Logger> m_loggers =
-            new Dictionary<SynchronizationContext, Logger>();
+            new ConcurrentDictionary<SynchronizationContext, Logger>();
         /// <summary>
         /// Set on the first file write and reused afterwards, so the process appends to one file.
         /// </summary>
@@ -192,9 +194,9 @@ namespace Solrovia.Utilities
 
         private static bool isEnabled()
         {
-            // Enabled when nothing was pushed; otherwise Last walks a Stack from top to bottom and
-            // so returns the earliest pushed value still present.
-            return !Enablings.Any() || Enablings.Last();
+            // Enabled when nothing was pushed; otherwise the innermost Enable, on top of the
+            // stack, decides.
+            return !Enablings.Any() || Enablings.Peek();
         }
 
         [SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]

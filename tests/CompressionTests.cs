@@ -56,6 +56,23 @@ namespace Solrovia.Utilities.Tests
         }
 
         [Fact]
+        public void ZipEntryHoldsOnlyTheBytesReadWhenTheFileIsShorterThanItsLength()
+        {
+            // A symbolic link reports its own length, here longer than the three bytes read through it.
+            var target = Path.Combine(folder, "target-with-a-name-longer-than-its-content.txt");
+            File.WriteAllText(target, "abc");
+            var link = Path.Combine(folder, "link.txt");
+            File.CreateSymbolicLink(link, target);
+            var zipPath = Path.Combine(folder, "out.zip");
+
+            CompressionTools.CreateZipArchive(zipPath, new[] { link });
+
+            using (var zip = ZipFile.OpenRead(zipPath))
+            using (var reader = new StreamReader(zip.GetEntry("link.txt").Open()))
+                Assert.Equal("abc", reader.ReadToEnd());
+        }
+
+        [Fact]
         public void CanceledZipWritesNothingAndKeepsAnExistingFile()
         {
             var files = writeFiles();

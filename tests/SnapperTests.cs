@@ -24,6 +24,9 @@ namespace Solrovia.Utilities.Tests
                 Snapper.Snap(Snapper.LoggingLevel.Info, "hello {0}\n", 1);
                 using (Snapper.Enable(false))
                     Snapper.Snap(Snapper.LoggingLevel.Info, "hidden\n");
+                using (Snapper.Enable(true))
+                using (Snapper.Enable(false))
+                    Snapper.Snap(Snapper.LoggingLevel.Info, "hidden inside an enabled scope\n");
                 Snapper.Snap(Snapper.LoggingLevel.Error, "second\n");
 
                 var file = Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, @"c:\tmp"), "snap-*-tests-*-" + Environment.ProcessId + ".txt")
