@@ -25,10 +25,10 @@ namespace Solrovia.Utilities
         /// </summary>
         public static byte[] ToByteArray(string hexCharacters)
         {
-			int lenhex = hexCharacters.Length;
-            var byteArray = new byte[lenhex / 2];
+			int hexLength = hexCharacters.Length;
+            var byteArray = new byte[hexLength / 2];
 
-            for (int i = 0; i < lenhex - 1; i += 2)
+            for (int i = 0; i < hexLength - 1; i += 2)
             {
                 byteArray[i / 2] = Convert.ToByte(hexCharacters.Substring(i, 2), 16);
             }

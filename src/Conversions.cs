@@ -167,10 +167,10 @@ namespace Solrovia.Utilities
             if ((len == 0) || (bytes == null))
                 return String.Empty;
 
-            int lenofbytes = (len == -1) ? bytes.Length : (offset + len);
+            int end = (len == -1) ? bytes.Length : (offset + len);
 
             var sb = new StringBuilder();
-            for (int i = offset; i < lenofbytes; i++)
+            for (int i = offset; i < end; i++)
             {
                 sb.AppendFormat(converter(bytes[i]));
             }

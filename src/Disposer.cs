@@ -13,13 +13,13 @@ namespace Solrovia.Utilities
         public static bool DisposeAndSetToNull<T>(ref T obj, bool rethrowException)
         {
             // A null or non-disposable value gives false and is left as it is.
-            var obj2 = obj as IDisposable;
+            var disposable = obj as IDisposable;
 
-            if (obj2 != null)
+            if (disposable != null)
             {
                 try
                 {
-                    obj2.Dispose();
+                    disposable.Dispose();
                     obj = default(T);
                     return true;
                 }

@@ -94,7 +94,7 @@ namespace Solrovia.Utilities
                 {
                     // The timestamp is taken inside the lock, so timestamps in the file follow the
                     // order of writes.
-                    string timesnap = DateTime.Now.ToString("yyMMdd-HHmmss.fff");
+                    string timestamp = DateTime.Now.ToString("yyMMdd-HHmmss.fff");
                     FileMode fileMode;
                     // The first write creates the file, truncating any earlier one, and later
                     // writes append.
@@ -134,8 +134,8 @@ namespace Solrovia.Utilities
                         // level, process tag, then the message.
                         if (m_outputEndOfLine.Value)
                         {
-                            msg = timesnap + " [" + threadId.ToString().PadLeft(2) + "] " +
-                                  loggingLevel + " " + getPrefix() + " " + msg;
+                            msg = timestamp + " [" + threadId.ToString().PadLeft(2) + "] " +
+                                  loggingLevel + " " + getProcessTag() + " " + msg;
                         }
                         if (msg.EndsWith("\n"))
                             msg = msg.Substring(0, msg.Length - 1) + "\n";
@@ -208,16 +208,16 @@ namespace Solrovia.Utilities
             var stackTrace = new StackFrame(2, false);
             MethodBase method = stackTrace.GetMethod();
 
-            // assumtion: Snapper.Snap is called directly by the original method
+            // assumption: Snapper.Snap is called directly by the original method
             if (method.Name == "Snap")
             {
                 stackTrace = new StackFrame(3, false);
                 method = stackTrace.GetMethod();
             }
 
-            string[] tmp = method.DeclaringType.ToString().Split('.');
+            string[] typeNameParts = method.DeclaringType.ToString().Split('.');
             {
-                return tmp.Last() + "." + method.Name;
+                return typeNameParts.Last() + "." + method.Name;
             }
         }
 
@@ -225,7 +225,7 @@ namespace Solrovia.Utilities
         /// Maps process names containing known fragments to two-letter tags and otherwise returns
         /// the full process name.
         /// </summary>
-        private static string getPrefix()
+        private static string getProcessTag()
         {
             var currentProcessName = Process.GetCurrentProcess().ProcessName;
 

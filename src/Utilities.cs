@@ -18,20 +18,20 @@ namespace Solrovia.Utilities
     public static class Utilities
     {
         /// code as in EffectiveJava, chapter 3 
-        public static int AggregateHashCodeFor(params object[] condiments)
+        public static int AggregateHashCodeFor(params object[] values)
         {
             // Each element's hash, or 1 for null, times 379 is XORed into the running value, since
             // * binds tighter than ^. The result does not depend on order, an empty list gives 0,
             // and equal elements cancel: {null} gives 379, {null, null} gives 0.
-            return condiments.Aggregate(0, (current, condiment) => (condiment == null ? 1 : condiment.GetHashCode()) * 379 ^ current);
+            return values.Aggregate(0, (current, value) => (value == null ? 1 : value.GetHashCode()) * 379 ^ current);
         }
 
         /// <summary>
         /// Same fold as the params overload, for any sequence.
         /// </summary>
-        public static int AggregateHashCodeFor(IEnumerable<object> condiments)
+        public static int AggregateHashCodeFor(IEnumerable<object> values)
         {
-            return condiments.Aggregate(0, (current, condiment) => (condiment == null ? 1 : condiment.GetHashCode()) * 379 ^ current);
+            return values.Aggregate(0, (current, value) => (value == null ? 1 : value.GetHashCode()) * 379 ^ current);
         }
 
         public static bool IsUnitTestRunning()
