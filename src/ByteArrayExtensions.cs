@@ -15,8 +15,7 @@ namespace Solrovia.Utilities
         /// </summary>
         public static string ToHexString(this byte[] value)
         {
-            string str = BitConverter.ToString(value);
-            return str.Replace("-", "");
+            return BitConverter.ToString(value).Replace("-", "");
         }               
         
         /// <summary>

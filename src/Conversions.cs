@@ -140,12 +140,12 @@ namespace Solrovia.Utilities
 
         public static string ToHex(byte[] bytes, int offset = 0, int len = -1)
         {
-            return convert(new ByteConverter(b => ToHex(b)), bytes, offset, len);
+            return convert(ToHex, bytes, offset, len);
         }
 
         public static string ToBin(byte[] bytes, int offset = 0, int len = -1)
         {
-            return convert(new ByteConverter(b => ToBin(b)), bytes, offset, len);
+            return convert(ToBin, bytes, offset, len);
         }
 
         public static string ToBinExact(byte[] bytes, int elementIndex, int offsetInElement, int numBits)
@@ -172,7 +172,7 @@ namespace Solrovia.Utilities
             var sb = new StringBuilder();
             for (int i = offset; i < end; i++)
             {
-                sb.AppendFormat(converter(bytes[i]));
+                sb.Append(converter(bytes[i]));
             }
             return sb.ToString();
         }

@@ -95,7 +95,7 @@ namespace Solrovia.Utilities
         /// </summary>
         private static string average(int count, long elapsed)
         {
-            return string.Format("{0:F3}", count == 0 ? 0 : (double)elapsed / (double)count);
+            return string.Format("{0:F3}", count == 0 ? 0 : (double)elapsed / count);
         }
     }
 }

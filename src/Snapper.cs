@@ -216,9 +216,7 @@ namespace Solrovia.Utilities
             }
 
             string[] typeNameParts = method.DeclaringType.ToString().Split('.');
-            {
-                return typeNameParts.Last() + "." + method.Name;
-            }
+            return typeNameParts.Last() + "." + method.Name;
         }
 
         /// <summary>

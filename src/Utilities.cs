@@ -14,7 +14,7 @@ using System.Text;
 
 namespace Solrovia.Utilities
 {
-    [SuppressMessage("Microsoft.Naming",  "CA1724:TypeNamesShouldNotMatchNamespaces"),]
+    [SuppressMessage("Microsoft.Naming",  "CA1724:TypeNamesShouldNotMatchNamespaces")]
     public static class Utilities
     {
         /// code as in EffectiveJava, chapter 3 
@@ -41,8 +41,6 @@ namespace Solrovia.Utilities
             // True when any frame on the current stack belongs to a method named RunSingleTest.
             return stackFrames != null && stackFrames.Any(sf => sf.GetMethod().Name == "RunSingleTest");
         }
-
-        //methods of Utilities
 
         public static T[] SubArray<T>(this T[] array, int offset = 0, int size = 0)
         {
@@ -101,7 +99,7 @@ namespace Solrovia.Utilities
         {
             // Only declared members match, so a combination of flag values that is not itself a
             // member gives false.
-            return Enum.GetValues(typeof(T)).OfType<T>().Select(x => x).ToArray().Contains(value);
+            return Enum.GetValues(typeof(T)).OfType<T>().Contains(value);
         }
 
         public static bool ContainsArgument(this string[] args, string value)
@@ -174,16 +172,13 @@ namespace Solrovia.Utilities
 
         public static string InnermostExceptionMessage(this Exception ex)
         {
-            while (true)
-            {
-                // Recurses down the InnerException chain and returns the message of the last
-                // exception in it.
-                var inner = ex.InnerException;
-                if (inner == null)
-                    return ex.Message;
-                else
-                    return inner.InnermostExceptionMessage();
-            }
+            // Recurses down the InnerException chain and returns the message of the last
+            // exception in it.
+            var inner = ex.InnerException;
+            if (inner == null)
+                return ex.Message;
+            else
+                return inner.InnermostExceptionMessage();
         }
 
         #region helper methods
